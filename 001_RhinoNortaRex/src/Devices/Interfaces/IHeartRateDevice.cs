@@ -1,0 +1,10 @@
+namespace Rhino.NortaRex.Devices.Interfaces
+{
+    /// <summary>
+    /// A device that reports heart rate.
+    /// </summary>
+    public interface IHeartRateDevice
+    {
+        int HeartRate { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Rhino.NortaRex.Devices.Interfaces
+{
+    /// <summary>
+    /// A device that reports speed.
+    /// </summary>
+    public interface ISpeedDevice
+    {
+        double Speed { get; set; }
+    }
+}

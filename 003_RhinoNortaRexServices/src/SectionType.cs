@@ -1,0 +1,34 @@
+namespace Rhino.NortaRex.Services
+{
+    /// <summary>
+    /// 压缩方式
+    /// </summary>
+    public enum CompressionMethod
+    {
+        /// <summary>
+        /// GZip
+        /// </summary>
+        GZip = 1,
+        /// <summary>
+        /// Deflate
+        /// </summary>
+        Deflate = 2
+    }
+    /// <summary>
+    /// The parts a workout file is divided into.
+    /// </summary>
+    internal enum WorkoutFileSection
+    {
+        /// <summary>
+        /// Zero value, so a default-initialized section is None rather than a real section.
+        /// </summary>
+        None,
+        Header,
+        Data,
+        Text,
+        Interval,
+        Mode,
+        NoChange,
+        PeakPowerPhaseTarget
+    }
+}
