@@ -15,6 +15,13 @@ namespace Rhino.NortaRex.Services
         Deflate = 2
     }
     /// <summary>
+    /// 同步状态：0 未同步
+    /// </summary>
+    public enum SyncState
+    {
+        Synced = 1
+    }
+    /// <summary>
     /// The parts a workout file is divided into.
     /// </summary>
     internal enum WorkoutFileSection

@@ -40,7 +40,7 @@ namespace Rhino.NortaRex.Services
                 var local = GetById(info.Id);
                 if (local == null)
                 {
-                    info.SyncState = SyncStateType.Yes;
+                    info.SyncState = (int)SyncState.Synced;
                     Add(info);
                 }
             }
@@ -57,7 +57,7 @@ namespace Rhino.NortaRex.Services
             var flag = await _workoutRecordRankingApi.Sync(info);
             if (flag)
             {
-                info.SyncState = SyncStateType.Yes;
+                info.SyncState = (int)SyncState.Synced;
                 Update(info);
             }
         }

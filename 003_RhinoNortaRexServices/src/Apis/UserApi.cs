@@ -84,15 +84,15 @@ namespace Rhino.NortaRex.Services.Apis
                 MaxHeartRate = currUser.MaxHeartRate,
             };
 
-            await PostAsync<Model.JsonResult>("User/UpdateUserSetting", param, false);
+            await PostAsync<JsonResult>("User/UpdateUserSetting", param, false);
         }
 
         /// <summary>
         /// 获得绑定二维码
         /// </summary>
-        public async Task<Model.JsonResult> GetBindQrCode()
+        public async Task<JsonResult> GetBindQrCode()
         {
-            var res = await PostAsync<Model.JsonResult>("User/GetBindQrCode", new { }, false);
+            var res = await PostAsync<JsonResult>("User/GetBindQrCode", new { }, false);
 
             // Only the return sits inside the try, so an exception from the post itself propagates
             // rather than becoming a failed result.
@@ -102,7 +102,7 @@ namespace Rhino.NortaRex.Services.Apis
             }
             catch (Exception ex)
             {
-                return new Model.JsonResult() { result = false, errMsg = ex.Message };
+                return new JsonResult() { result = false, errMsg = ex.Message };
             }
         }
 
@@ -141,7 +141,7 @@ namespace Rhino.NortaRex.Services.Apis
         /// <summary>
         /// 注册(无需token)
         /// </summary>
-        public async Task<Model.JsonResult> Register(object param)
+        public async Task<JsonResult> Register(object param)
         {
             return await PostAsync<JsonResult>("NoAuth/Register", param, false);
         }

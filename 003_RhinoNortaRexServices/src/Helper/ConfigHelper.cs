@@ -14,6 +14,8 @@ namespace Rhino.NortaRex.Services.Helper
             dbPath = FileHelper.GetDataDire("") + "/container.sqlite";
 
             Host = @"https://wx.training-service.example/";
+            // NORTAREX_HOST points the app at another training server, e.g. a local stand-in.
+            Host = System.Environment.GetEnvironmentVariable("NORTAREX_HOST") ?? Host;
         }
     }
 }
