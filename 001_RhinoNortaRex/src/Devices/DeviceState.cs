@@ -4,6 +4,7 @@ namespace Rhino.NortaRex.Devices {
     /// </summary>
     public enum DeviceState {
         Connecting,
+        Searching,
         Connected,
         Interrupted,
         Disconnecting,
