@@ -1,4 +1,3 @@
-using ANT_NET;
 using Rhino.NortaRex.Model;
 using Rhino.NortaRex.Services;
 using Rhino.NortaRex.Services.Helper;

@@ -12,7 +12,7 @@ namespace Rhino.NortaRex.Tests
         /// <summary>
         /// A stick plugged in and found by the connector, with no sensor on any channel yet.
         /// </summary>
-        private static AntConnector PluggedStick()
+        internal static AntConnector PluggedStick()
         {
             ANT_Device.StickPluggedIn = false;
             ANT_Device.StickPluggedIn = true;
@@ -22,7 +22,7 @@ namespace Rhino.NortaRex.Tests
             return connector;
         }
 
-        private static void Hear(ushort deviceNumber, byte deviceType, params byte[] payload)
+        internal static void Hear(ushort deviceNumber, byte deviceType, params byte[] payload)
         {
             var search = ANT_Device.Current.getChannel(ANT_Device.Current.getNumChannels() - 1);
             search.HandBroadcast(payload, new ANT_ChannelID(deviceNumber, deviceType, 5));
@@ -39,7 +39,7 @@ namespace Rhino.NortaRex.Tests
             return device;
         }
 
-        private static ANT_Channel ChannelOf(AntConnector connector, ds_AntPlus device)
+        internal static ANT_Channel ChannelOf(AntConnector connector, ds_AntPlus device)
         {
             var used = connector.usedChannels.Single(u => u.DeviceNumber == device.searchProfile.deviceNumber.ToString());
             return ANT_Device.Current.getChannel(used.I);

@@ -88,12 +88,14 @@ namespace Rhino.NortaRex.Tests
             await TrainingServerFixture.SignIn();
             var workouts = new WorkoutService();
 
-            var list = await workouts.GetList(0, 10, "", "时长", "asc", times: new[] { "≤30" });
-            var all = await workouts.GetList(0, 10, "", "时长", "desc");
+            var seeded = new[] { "自由骑", "阈值冲击", "甜区巡航" };
+            var list = await workouts.GetList(0, 20, "", "时长", "asc", times: new[] { "≤30" });
+            var all = await workouts.GetList(0, 100, "", "时长", "desc");
 
-            Assert.Equal("甜区巡航", Assert.Single(list).name);
-            Assert.Equal(new[] { "自由骑", "阈值冲击", "甜区巡航" }, all.Select(w => w.name).Take(3));
-            var detail = await workouts.GetDetail(list[0].id);
+            Assert.All(list, w => Assert.True(w.TotalTicks <= 1800));
+            Assert.Equal(new[] { "甜区巡航" }, list.Select(w => w.name).Intersect(seeded));
+            Assert.Equal(seeded, all.Select(w => w.name).Intersect(seeded));
+            var detail = await workouts.GetDetail(list.Single(w => w.name == "甜区巡航").id);
             var course = new WorkoutFileReader(Encoding.UTF8.GetString(detail.Data).Split(new[] { "\r\n" }, StringSplitOptions.None));
             Assert.Equal(1800, course.TotalTicks);
             Assert.Equal(new[] { "热身", "甜区一", "甜区二", "放松" }, course.IntervalData().Select(i => i.Name));

@@ -1,7 +1,6 @@
 using Rhino.NortaRex.Helper;
 using Rhino.NortaRex.Model;
 using Rhino.NortaRex.Services;
-using Rhino.NortaRex.Views.Controls;
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -216,10 +215,7 @@ namespace Rhino.NortaRex.ViewModels
                 pageIndex = -1;
                 Load();
             });
-            // This load usually still holds the busy flag when Sort runs just below, so the reload
-            // from Sort is skipped and only this first request, using the default sort, goes
-            // through.
-            Load();
+            // Sort loads the first page, newest first.
             Sort(UpdateSort);
         }
         /// <summary>

@@ -52,6 +52,11 @@ namespace Rhino.NortaRex.Views
             // rather than through the property.
             _instance = this;
             antConnector = AntConnector.Instance();
+            // A lost receiver clears the cards; when it is back, the cards are re-linked.
+            antConnector.UsbStateChanged += found => Dispatcher.Invoke(() =>
+            {
+                if (found) ReLinkHistoryCard(); else UsbDisLink();
+            });
             var tmpWidthBinding = new Binding("ActualWidth");
             ColumnDefinition_menuCol.Width = new GridLength(1, GridUnitType.Star);
 

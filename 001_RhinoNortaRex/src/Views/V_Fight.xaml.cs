@@ -3,7 +3,6 @@ using Newtonsoft.Json.Linq;
 using Rhino.NortaRex.Devices;
 using Rhino.NortaRex.Helper;
 using Rhino.NortaRex.Model;
-using Rhino.NortaRex.ModelViews;
 using Rhino.NortaRex.Models;
 using Rhino.NortaRex.Services;
 using Rhino.NortaRex.Services.Apis;
@@ -358,7 +357,7 @@ namespace Rhino.NortaRex.Views
         {
             Web.Visibility =Visibility.Hidden;
             V_Rank v = new V_Rank(vm);
-            mainWindow.OpenPopup<V_Rank>(v);
+            mainWindow.OpenPopup(v);
         }
 
         private void gdBottom_MouseEnter(object sender, MouseEventArgs e)
@@ -396,6 +395,7 @@ namespace Rhino.NortaRex.Views
 
 
             string imgPath = FileHelper.GetDataDire("WorkoutRecords") + "/" + id + ".png";
+            bitmap.Save(imgPath, System.Drawing.Imaging.ImageFormat.Png);
         }
         private void SaveFileData(string id)
         {

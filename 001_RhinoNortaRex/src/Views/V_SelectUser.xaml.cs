@@ -37,6 +37,13 @@ namespace Rhino.NortaRex.Views
             var btn = (ListBoxItem)listBoxUser.ContainerFromElement((Button)sender);
             var d = btn.Content as VM_SelectUser.Item;
 
+            // The first item is the temporary rider: it is named first, and linked once it has a name.
+            if (d == vm.ItemList[0])
+            {
+                new V_AddTempUser { Owner = mainWindow }.ShowDialog();
+                if (string.IsNullOrEmpty(d.User.Nickname)) return;
+            }
+
             // Linking a user needs no connection, so an unselected item is linked, saved and
             // closed at once.
             if (!d.HasSelected)

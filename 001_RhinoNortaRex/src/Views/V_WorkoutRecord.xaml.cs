@@ -6,7 +6,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media.Animation;
 using System.Windows.Media.Imaging;
-using Rhino.NortaRex.Enums;
 using Rhino.NortaRex.Helper;
 using Rhino.NortaRex.Model;
 using Rhino.NortaRex.Services;

@@ -28,6 +28,7 @@ namespace Rhino.NortaRex.Views
 		private void KCitem_DataContextChanged(object sender, DependencyPropertyChangedEventArgs e)
 		{
 			vm = this.DataContext as ViewModels.VM_Course;
+			if (vm != null) Load();
 
         }
         private void Load()
