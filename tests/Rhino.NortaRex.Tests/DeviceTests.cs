@@ -164,9 +164,10 @@ namespace Rhino.NortaRex.Tests
             Assert.Equal(500, trainer.Power);
             Assert.Equal(30.0, trainer.Speed, 2);
 
-            trainer.SetErgMode(250);
+            // V_Fight asks for 250 W as 1000 quarter-watts.
+            trainer.SetErgMode(250 * 4);
             Assert.Equal(0x4F, written.Last().Key);
-            Assert.Equal(new byte[] { number, 49, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFA, 0x00 }, written.Last().Value);
+            Assert.Equal(new byte[] { number, 49, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, written.Last().Value);
             trainer.SetResistanceMode(50);
             Assert.Equal(new byte[] { number, 48, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 100 }, written.Last().Value);
             trainer.SetWindResistance();

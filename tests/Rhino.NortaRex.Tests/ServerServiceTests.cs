@@ -22,18 +22,6 @@ namespace Rhino.NortaRex.Tests
             _server = server;
         }
 
-        /// <summary>
-        /// For the services' async void calls, which cannot be awaited.
-        /// </summary>
-        private static async Task Eventually(Func<Task<bool>> check)
-        {
-            for (var i = 0; i < 50 && !await check(); i++)
-            {
-                await Task.Delay(100);
-            }
-            Assert.True(await check());
-        }
-
         [Fact]
         public async Task SignIn_StoresTheUserLocally_AndAWrongPasswordGivesItsMessage()
         {
@@ -78,7 +66,7 @@ namespace Rhino.NortaRex.Tests
             users.UpdateAndSync(user);
 
             Assert.Equal("赵队长", users.GetById(user.Id).Nickname);
-            await Eventually(async () => await users.Login("13800000004", "123456") == "" && users.GetById(user.Id).Nickname == "赵队长");
+            await TrainingServerFixture.Eventually(async () => await users.Login("13800000004", "123456") == "" && users.GetById(user.Id).Nickname == "赵队长");
             Assert.StartsWith("nortarex-bind:4:", (string)(await users.GetBindQrCode()).data);
         }
 
@@ -115,7 +103,7 @@ namespace Rhino.NortaRex.Tests
             var local = workouts.GetById(id);
             local.Name = "我的课程二";
             workouts.Sync(local);
-            await Eventually(async () => (await workouts.GetDetail(id)).Name == "我的课程二");
+            await TrainingServerFixture.Eventually(async () => (await workouts.GetDetail(id)).Name == "我的课程二");
             Assert.Equal(LocalServiceTests.Course, Encoding.UTF8.GetString((await workouts.GetDetail(id)).Data));
 
             workouts.Add(new Workout { Id = 99001, Name = "服务器上没有" });

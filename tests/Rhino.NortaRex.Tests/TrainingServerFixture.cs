@@ -61,6 +61,23 @@ namespace Rhino.NortaRex.Tests
             throw new TimeoutException("the training server printed no line matching " + pattern);
         }
 
+        /// <summary>
+        /// Waits for what async void calls and background loads bring about.
+        /// </summary>
+        public static async Task Eventually(Func<Task<bool>> check)
+        {
+            for (var i = 0; i < 100 && !await check(); i++)
+            {
+                await Task.Delay(50);
+            }
+            Assert.True(await check());
+        }
+
+        public static Task Eventually(Func<bool> check)
+        {
+            return Eventually(() => Task.FromResult(check()));
+        }
+
         public static async Task SignIn(string phone = "13800000001")
         {
             Assert.Equal("", await new UserService().Login(phone, "123456"));

@@ -19,15 +19,6 @@ namespace Rhino.NortaRex.Tests
         {
         }
 
-        private static async Task Until(Func<bool> condition)
-        {
-            for (var i = 0; i < 100 && !condition(); i++)
-            {
-                await Task.Delay(50);
-            }
-            Assert.True(condition());
-        }
-
         [Fact]
         public void Card_LiveValuesFollowItsLinkedDevices_AndExecuteSwitchesItsTrainer()
         {
@@ -77,25 +68,25 @@ namespace Rhino.NortaRex.Tests
             }
 
             var vm = new VM_Workouts();
-            await Until(() => vm.ItemList.Count > 0);
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Count > 0);
             Assert.Equal("分页21", vm.ItemList[0].Data.name);
 
             // Each change waits for the list: a change made while a page loads is dropped.
             vm.SearchWord = "分页";
-            await Until(() => vm.ItemList.Count == 20 && vm.ItemList.All(c => c.Data.name.StartsWith("分页")));
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 20 && vm.ItemList.All(c => c.Data.name.StartsWith("分页")));
             vm.Sort(vm.NameSort);
-            await Until(() => vm.ItemList.Count == 20 && vm.ItemList[0].Data.name == "分页01");
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 20 && vm.ItemList[0].Data.name == "分页01");
             vm.Load(false);
-            await Until(() => vm.ItemList.Count == 21);
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 21);
             Assert.Equal(Enumerable.Range(1, 21).Select(i => "分页" + i.ToString("00")), vm.ItemList.Select(c => c.Data.name));
 
             vm.Sort(vm.NameSort);
-            await Until(() => vm.ItemList.Count == 20 && vm.ItemList[0].Data.name == "分页21");
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 20 && vm.ItemList[0].Data.name == "分页21");
 
             vm.SearchWord = "";
-            await Until(() => vm.ItemList.Any(c => !c.Data.name.StartsWith("分页")));
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Any(c => !c.Data.name.StartsWith("分页")));
             vm.FilterViewModel.SelectedTimes.Add("≤30");
-            await Until(() => vm.ItemList.Any(c => c.Data.name == "甜区巡航"));
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Any(c => c.Data.name == "甜区巡航"));
             Assert.All(vm.ItemList.ToArray(), c => Assert.True(c.Data.TotalTicks <= 1800));
         }
     }

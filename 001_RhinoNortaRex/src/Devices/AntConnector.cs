@@ -124,11 +124,11 @@ namespace Rhino.NortaRex
     private void onSerialError(ANT_Device sender, ANT_Device.serialErrorCode error, bool isCritical)
     {
       if (!isCritical) return;
-      _device.Dispose();
       IsAvailable = false;
       _wasLost = true;
-      usedChannels.Clear();
       UsbStateChanged?.Invoke(false);
+      usedChannels.Clear();
+      _device.Dispose();
     }
 
     /// <summary>
