@@ -15,7 +15,7 @@ namespace Rhino.NortaRex.Services
         Deflate = 2
     }
     /// <summary>
-    /// 同步状态：0 未同步
+    /// 同步状态：0 未同步，1 已同步
     /// </summary>
     public enum SyncState
     {
