@@ -87,7 +87,7 @@ namespace Rhino.NortaRex.Services
             }
 
             var unsyncList = localList.Where(l => l.IsFavorite && l.SyncState == 0).ToList();
-            if (unsyncList.Any() && await _memberWorkoutApi.BatchAdd(unsyncList.Select(l => l.WorkoutId)))
+            if (await _memberWorkoutApi.BatchAdd(unsyncList.Select(l => l.WorkoutId)))
             {
                 foreach (var info in unsyncList)
                 {

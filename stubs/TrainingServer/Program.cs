@@ -121,7 +121,11 @@ Api("GET", "/Workout/GetDetail", (ctx, _, _) =>
 });
 Api("GET", "/Workout/GetAll", (_, _, _) => Ok(workouts.GetAll().Where(w => w.IsActive == 1 && !w.IsDeleted)));
 Api("GET", "/Workout/AsyncAll", (_, m, _) => Ok(workouts.GetListByMemberId(m.Id)));
-Api("POST", "/Workout/GetWorkouts", (_, _, b) => Ok(workouts.GetAll().Where(w => Ids(b).Contains(w.Id))));
+Api("POST", "/Workout/GetWorkouts", (_, _, b) =>
+{
+    var ids = Ids(b);
+    return Ok(workouts.GetAll().Where(w => ids.Contains(w.Id)));
+});
 Api("POST", "/Workout/Add", (_, m, b) =>
 {
     var w = b.ToObject<Workout>();
@@ -227,12 +231,16 @@ Api("GET", "/WorkoutRecordRanking/GetList", (_, m, _) => Ok(store.Rankings.Where
 
 // Plans and plan records
 Api("GET", "/Plan/GetAll", (_, m, _) => Ok(store.Plans.Where(p => store.CanSee(m, p))));
-Api("POST", "/Plan/GetPlans", (_, m, b) => Ok(store.Plans.Where(p => store.CanSee(m, p) && Ids(b).Contains(p.Id)).Select(p => new
+Api("POST", "/Plan/GetPlans", (_, m, b) =>
 {
-    Plan = p,
-    Weeks = store.Weeks.Where(w => w.PlanId == p.Id),
-    Workouts = store.PlanWorkouts.Where(w => w.PlanId == p.Id)
-})));
+    var ids = Ids(b);
+    return Ok(store.Plans.Where(p => store.CanSee(m, p) && ids.Contains(p.Id)).Select(p => new
+    {
+        Plan = p,
+        Weeks = store.Weeks.Where(w => w.PlanId == p.Id),
+        Workouts = store.PlanWorkouts.Where(w => w.PlanId == p.Id)
+    }));
+});
 Api("POST", "/Plan/Sync", (_, m, b) =>
 {
     var plan = b["Plan"].ToObject<Plan>();
