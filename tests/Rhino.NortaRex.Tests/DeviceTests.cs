@@ -3,6 +3,8 @@ using System.Linq;
 using ANT_Managed_Library;
 using Rhino.NortaRex.Devices;
 using Rhino.NortaRex.Helper.Extensions;
+using Rhino.NortaRex.Model;
+using Rhino.NortaRex.ViewModels;
 using Xunit;
 
 namespace Rhino.NortaRex.Tests
@@ -168,19 +170,48 @@ namespace Rhino.NortaRex.Tests
             trainer.SetErgMode(250 * 4);
             Assert.Equal(0x4F, written.Last().Key);
             Assert.Equal(new byte[] { number, 49, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xE8, 0x03 }, written.Last().Value);
-            trainer.SetResistanceMode(50);
-            Assert.Equal(new byte[] { number, 48, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 100 }, written.Last().Value);
+            // 29 % is 58 half-percents, though 29 / 100 * 200 falls just short of 58.
+            trainer.SetResistanceMode(29);
+            Assert.Equal(new byte[] { number, 48, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 58 }, written.Last().Value);
             trainer.SetWindResistance();
             Assert.Equal(new byte[] { number, 50, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF, 0xFF }, written.Last().Value);
             trainer.SetTrackResistance();
             Assert.Equal(new byte[] { number, 51, 0xFF, 0xFF, 0xFF, 0xFF, 0x20, 0x4E, 0x00 }, written.Last().Value);
-            trainer.RiderWeight = 80;
-            Assert.Equal(new byte[] { number, 55, 0x40, 0x1F, 0xFF, 0x8F, 12, 0x46, 0x00 }, written.Last().Value);
+            // The card hands its rider's weight to the trainer: 68.5 kg is 6850 hundredths.
+            new VM_Card(trainer, null).User = new t_user { Weight = 68.5 };
+            Assert.Equal(new byte[] { number, 55, 0xC2, 0x1A, 0xFF, 0x8F, 12, 0x46, 0x00 }, written.Last().Value);
 
             var count = written.Count;
             trainer.Disconnect();
             trainer.SetErgMode(250);
             Assert.Equal(count, written.Count);
+        }
+
+        [Fact]
+        public void CadenceSensor_GivesRpmBetweenEvents_AcrossTheWrap_AndZeroAfterSilence()
+        {
+            var connector = PluggedStick();
+            var sensor = Connected<ds_AntPlus_Cadence>(connector, 1220, 122);
+            var channel = ChannelOf(connector, sensor);
+            var id = new ANT_ChannelID(1220, 122, 5);
+            var card = new VM_Card { Device_Cadence = sensor };
+            Assert.Equal(8102, channel.Period);
+
+            // One revolution in 512/1024 s is 120 rpm; the toggle bit of the page number is ignored.
+            channel.HandBroadcast(new byte[] { 0x00, 0xFF, 0xFF, 0xFF, 0x00, 0xFC, 0xFE, 0xFF }, id);
+            channel.HandBroadcast(new byte[] { 0x80, 0xFF, 0xFF, 0xFF, 0x00, 0xFE, 0xFF, 0xFF }, id);
+            Assert.Equal(120, card.Cadence);
+            // Both counters wrap: one revolution in 768/1024 s is 80 rpm.
+            channel.HandBroadcast(new byte[] { 0x00, 0xFF, 0xFF, 0xFF, 0x00, 0x01, 0x00, 0x00 }, id);
+            Assert.Equal(80, card.Cadence);
+
+            // The same event again keeps the cadence until 3 s pass without a new one.
+            channel.HandBroadcast(new byte[] { 0x80, 0xFF, 0xFF, 0xFF, 0x00, 0x01, 0x00, 0x00 }, id);
+            Assert.Equal(80, card.Cadence);
+            System.Threading.Thread.Sleep(3000);
+            channel.HandBroadcast(new byte[] { 0x00, 0xFF, 0xFF, 0xFF, 0x00, 0x01, 0x00, 0x00 }, id);
+            Assert.Equal(0, card.Cadence);
+            sensor.Disconnect();
         }
 
         [Fact]

@@ -113,6 +113,9 @@ namespace Rhino.NortaRex
         case 120:
           device = new ds_AntPlus_HeartRate();
           break;
+        case 122:
+          device = new ds_AntPlus_Cadence();
+          break;
         default:
           return;
       }

@@ -227,7 +227,7 @@ namespace Rhino.NortaRex.Devices
       var channelNumber = c.I;
 
       // 200是完全阻力，乘以200再除以100还是200
-      var ant = (value / 100) * 200;
+      var ant = Math.Round(value / 100 * 200);
 
       var key = (byte)ANT_ReferenceLibrary.ANTMessageID.ACKNOWLEDGED_DATA_0x4F;
 

@@ -45,7 +45,11 @@ namespace Rhino.NortaRex.ViewModels
         public t_user User
         {
             get => _user;
-            set => RaiseAndSetIfChanged(ref _user, value);
+            set
+            {
+                RaiseAndSetIfChanged(ref _user, value);
+                GiveRiderWeight();
+            }
         }
 
         public ds_AntPlus Device_Trainer
@@ -56,9 +60,18 @@ namespace Rhino.NortaRex.ViewModels
                 if (_trainer != null && _onState != null) _trainer.StateChanged -= _onState;
                 RaiseAndSetIfChanged(ref _trainer, value);
                 if (_trainer != null && _onState != null) _trainer.StateChanged += _onState;
+                GiveRiderWeight();
                 RaisePropertyChanged("HasTrainer");
                 RaisePropertyChanged("TrainerId");
             }
+        }
+
+        /// <summary>
+        /// 骑行台需要骑手体重时，交给它
+        /// </summary>
+        private void GiveRiderWeight()
+        {
+            if (_trainer is IRequiresRiderWeight trainer && _user != null) trainer.RiderWeight = _user.Weight;
         }
 
         public ds_AntPlus Device_Power
