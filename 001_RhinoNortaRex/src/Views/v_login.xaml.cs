@@ -139,6 +139,7 @@ namespace Rhino.NortaRex.Views
 
                 }
 
+                await Sync();
                 txtStatus.Visibility = Visibility.Visible;
                 mainWindow.NavigateTo(MainWindow.nav.Prepare);
             }

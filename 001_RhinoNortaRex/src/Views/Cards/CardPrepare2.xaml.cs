@@ -41,7 +41,6 @@ namespace Rhino.NortaRex.Views.Cards
         }
 
         AntConnector antConnector;
-        public ds_AntPlus device;
 
         public CardPrepare2(AntConnector antConnector, bool ifShelter = true)
         {
