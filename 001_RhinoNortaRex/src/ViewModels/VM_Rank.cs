@@ -249,7 +249,8 @@ namespace Rhino.NortaRex.ViewModels
                 Item item1 = new Item(item.User, (i + 1).ToString());
                 item1.NP = item.NP;
                 item1.Calorie = item.Calorie;
-                item1.MatchingRate = item.MatchingRate;
+                // The card keeps the rate as a fraction (0.8746); the ranking shows it in percent.
+                item1.MatchingRate = item.MatchingRate * 100;
                 ItemList.Add(item1);
             }
             // By default the ranking opens sorted by matching rate, descending, which also sets

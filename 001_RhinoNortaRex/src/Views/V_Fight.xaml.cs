@@ -38,6 +38,7 @@ namespace Rhino.NortaRex.Views
          private int TimeCount;
         private double Distance = 0;
         private bool hasInit = false;
+        private bool webLoaded = false;
         private byte[] ImgData;
         private int Percent = 100;
         private JObject mainInfo = new JObject();
@@ -117,16 +118,18 @@ namespace Rhino.NortaRex.Views
 
         private void Web_LoadCompleted(object sender, System.Windows.Navigation.NavigationEventArgs e)
         {
+            webLoaded = true;
             TryInit();
         }
         /// <summary>
-        /// Both the workout file load and the browser load call this, in either order. It returns
-        /// until both are ready, and hasInit keeps the chart from being set up twice.
+        /// Both the workout file load and the browser page load call this, in either order. It
+        /// returns until both are ready (webLoaded is set once the page has loaded), and hasInit
+        /// keeps the chart from being set up twice.
         /// </summary>
         private void TryInit()
         {
             if (vm.WorkOutData == null) { return; };
-            if (!Web.IsLoaded) { return; };
+            if (!webLoaded) { return; };
             if (hasInit) { return; };
             hasInit = true;
             // Resize handling is hooked up only now because the size handler calls into the chart
@@ -208,6 +211,8 @@ namespace Rhino.NortaRex.Views
                 //时间线记录
                 foreach (VM_Card c in vm.CardList)
                 {
+                    // The live values are read from the devices, so the cards are told each second.
+                    foreach (var p in new[] { "Power", "Cadence", "HeartRate", "Speed" }) c.RaisePropertyChanged(p);
                     var data = new WorkoutData();
                     data.Ticks = TimeCount;
                     data.Power = System.Convert.ToDouble(c.Power);
