@@ -30,9 +30,10 @@ namespace Rhino.NortaRex.Services
         /// <returns></returns>
         public List<Plan> GetAll()
         {
-            // This connection is not disposed, unlike every other query in this class.
-            var conn = GetSQLiteConnection();
-            return conn.Query<Plan>("select * from Plan").ToList();
+            using (var conn = GetSQLiteConnection())
+            {
+                return conn.Query<Plan>("select * from Plan").ToList();
+            }
         }
 
         public List<Plan> GetList(int pageIndex,int pageSize, string name = "")
@@ -114,10 +115,9 @@ namespace Rhino.NortaRex.Services
             var result = await _planApi.Sync(model, weeks, planWorkouts);
             if (result.result == true)
             {
-                // Weeks and workouts replace all rows for the plan; both throw on an empty list
-                // because they read First().
-                _planWeekService.Async(result.data.Weeks);
-                _planWorkoutService.Async(result.data.PlanWorkouts);
+                // Weeks and workouts replace all rows for the plan.
+                _planWeekService.Async(result.data.Plan.Id, result.data.Weeks);
+                _planWorkoutService.Async(result.data.Plan.Id, result.data.PlanWorkouts);
                 // Insert or update depending on whether the plan id already exists locally.
                 if (GetById(result.data.Plan.Id) != null)
                 {
@@ -183,14 +183,14 @@ namespace Rhino.NortaRex.Services
                 {
                     // New and changed plans take the same steps for weeks and workouts; only the
                     // final Add or Update differs.
-                    _planWeekService.Async(serverPlan.Weeks);
-                    _planWorkoutService.Async(serverPlan.Workouts);
+                    _planWeekService.Async(id, serverPlan.Weeks);
+                    _planWorkoutService.Async(id, serverPlan.Workouts);
                     Add(serverPlan.Plan);
                 }
                 else
                 {
-                    _planWeekService.Async(serverPlan.Weeks);
-                    _planWorkoutService.Async(serverPlan.Workouts);
+                    _planWeekService.Async(id, serverPlan.Weeks);
+                    _planWorkoutService.Async(id, serverPlan.Workouts);
                     Update(serverPlan.Plan);
                 }
             }

@@ -26,13 +26,13 @@ namespace Rhino.NortaRex.Services
         /// 上传，并同步到本地
         /// </summary>
         /// <param name="list"></param>
-        public void Async(List<PlanWeek> list)
+        public void Async(int planId, List<PlanWeek> list)
         {
-            // Replaces every week of the plan taken from the first item; all items are assumed to
-            // share that PlanId, and an empty list throws.
+            // Replaces every week of the plan; all items are assumed to belong to it, and an empty
+            // list leaves the plan with no weeks.
             using (var conn = GetSQLiteConnection())
             {
-                conn.Execute("delete from PlanWeek where PlanId = ?", list.First().PlanId);
+                conn.Execute("delete from PlanWeek where PlanId = ?", planId);
                 conn.InsertAll(list);
             }
         }

@@ -44,13 +44,12 @@ namespace Rhino.NortaRex.Services
         /// 上传，并同步到本地
         /// </summary>
         /// <param name="list"></param>
-        public void Async(List<PlanWorkout> list)
+        public void Async(int planId, List<PlanWorkout> list)
         {
             using (var conn = GetSQLiteConnection())
             {
-                // Replaces all workouts of the plan taken from the first item; an empty list
-                // throws.
-                conn.Execute("delete from PlanWorkout where PlanId = ?", list.First().PlanId);
+                // Replaces all workouts of the plan; an empty list leaves it with none.
+                conn.Execute("delete from PlanWorkout where PlanId = ?", planId);
                 conn.InsertAll(list);
             }
         }

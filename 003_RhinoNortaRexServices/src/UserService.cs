@@ -30,10 +30,10 @@ namespace Rhino.NortaRex.Services
 			}
         }
 
-        public void UpdateAndSync(t_user info)
+        public async Task<JsonResult> UpdateAndSync(t_user info)
         {
             Update(info);
-            _userApi.Update(info);
+            return await _userApi.Update(info);
         }     
 		
 		public t_user GetById(int id)

@@ -285,7 +285,7 @@ namespace Rhino.NortaRex.Services
             {
                 return TimeSpan.FromSeconds(_actualIntervalDataList.Where(i => i.Start > ticks).Min(i => i.Start) - ticks);
             }
-            return TimeSpan.FromSeconds(_actualIntervalDataList.Where(id => id.Start <= ticks && !(id.End < ticks)).Min(i => i.End) - ticks);
+            return TimeSpan.FromSeconds(_actualIntervalDataList.Where(id => id.Start <= ticks && !(id.End < ticks)).Select(i => i.End).DefaultIfEmpty(ticks).Min() - ticks);
         }
     }
 }

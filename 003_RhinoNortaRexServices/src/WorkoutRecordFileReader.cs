@@ -25,8 +25,8 @@ namespace Rhino.NortaRex.Services
                     {
                         Ticks = CommonHelper.ConvertToInt(line.Split(',')[0]),//刷新数据的时间点：秒钟
                         Power = CommonHelper.ConvertToInt(line.Split(',')[1]),//基于时间点平滑过的能量数值
-                        TargetPower = string.IsNullOrWhiteSpace(line.Split(',')[2]) ? 0 : System.Math.Floor(double.Parse(line.Split(',')[2])),
-                        Cadence = string.IsNullOrWhiteSpace(line.Split(',')[3]) ? 0 : System.Math.Floor(double.Parse(line.Split(',')[3])),
+                        TargetPower = string.IsNullOrWhiteSpace(line.Split(',')[2]) ? 0 : System.Math.Floor(double.Parse(line.Split(',')[2], System.Globalization.CultureInfo.InvariantCulture)),
+                        Cadence = string.IsNullOrWhiteSpace(line.Split(',')[3]) ? 0 : System.Math.Floor(double.Parse(line.Split(',')[3], System.Globalization.CultureInfo.InvariantCulture)),
                         HeartRate = CommonHelper.ConvertToInt(line.Split(',')[4])
                     });
                 }

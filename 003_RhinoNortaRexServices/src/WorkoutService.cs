@@ -458,12 +458,12 @@ namespace Rhino.NortaRex.Services
         {
             var list = new List<TrainingPlanData>();
             var connection = GetSQLiteConnection();
-            // The left join gives null Workout columns for favourites whose workout is not cached
-            // locally.
+            // The left join gives null Workout columns (Id 0) for favourites whose workout is not
+            // cached locally; those are skipped.
             var sql = string.Format("select Workout.* from MemberWorkout left join  Workout on Workout.Id=MemberWorkout.WorkoutId where MemberWorkout.MemberId={0} and MemberWorkout.IsFavorite = 1 ORDER BY MemberWorkout.CreateTime DESC, MemberWorkout.Id DESC", currentUser.Id);
             var datalist = connection.Query<Workout>(sql);
 
-            foreach (var data in datalist)
+            foreach (var data in datalist.Where(d => d.Id != 0))
             {
                 var info = new TrainingPlanData();
                 info.id = data.Id;
@@ -599,12 +599,13 @@ namespace Rhino.NortaRex.Services
                     // 200 % FTP fills the full 260 px height; higher targets are clipped.
                     double heightScale = (double)picHeight / 200;
                     // Goes to TotalTicks inclusive, so the last x reaches picWidth.
+                    using (var pen = new Pen(ColorTranslator.FromHtml("#5097FF"), 0.1f))
                     for (int i = 0; i <= reader.TotalTicks; i++)
                     {
                         double[] target = reader.TargetPowerPercent(i);
                         var x = (int)Math.Floor(i * widthScale);
                         var y = (int)Math.Floor(target[0] * heightScale);
-                        graph.DrawLine(new Pen(ColorTranslator.FromHtml("#5097FF"), 0.1f), new Point(x, 0), new Point(x, y));
+                        graph.DrawLine(pen, new Point(x, 0), new Point(x, y));
                     }
                     // Writes DataFile/{id}.png and replaces any existing thumbnail.
                     var TargetPath = Path.Combine(FileHelper.GetDataDire("DataFile"), string.Format("{0}.png", id));

@@ -31,6 +31,7 @@ namespace Rhino.NortaRex.Tests
             Assert.Equal(60, reader.TargetPowerPercent(150)[0], 3);
             Assert.Equal(new double[] { 80, 100 }, reader.TargetPowerPercent(300));
             Assert.Equal(TimeSpan.FromSeconds(200), reader.TimeToNextInterval(100));
+            Assert.Equal(TimeSpan.Zero, reader.TimeToNextInterval(700));
             Assert.Equal(new[] { 0, 300, 300, 600 }, reader.CourseData().Select(c => c.Seconds));
             Assert.Equal(600, reader.GetCourseDataList().Count);
             Assert.Equal("慢慢加速", reader.IntervalData()[0].Hint);
@@ -62,6 +63,7 @@ namespace Rhino.NortaRex.Tests
             service.Add(new Workout { Id = 8103, Name = "短C", IsActive = 1, TotalTicks = 900, Tss = 15, IntensityFactor = 0.5f, Type = 1 });
             service.Add(new Workout { Id = 8104, Name = "长", IsActive = 1, TotalTicks = 7200, Tss = 150, IntensityFactor = 0.85f, Type = 4 });
             new MemberWorkoutService().Add(new MemberWorkout { MemberId = 501, WorkoutId = 8101, IsFavorite = true });
+            new MemberWorkoutService().Add(new MemberWorkout { MemberId = 501, WorkoutId = 8199, IsFavorite = true });
 
             var page0 = service.GerAllTrainingPlanDataAndGZ(user, 0, 2, "短", "时长", "asc", new[] { "≤30" }, null, new[] { "很低（≤30）" }, new[] { "很低（≤0.6）" }, new[] { "一区恢复", "二区恢复" });
             var page1 = service.GerAllTrainingPlanDataAndGZ(user, 1, 2, "短", "时长", "asc", new[] { "≤30" });
@@ -109,10 +111,10 @@ namespace Rhino.NortaRex.Tests
         {
             var weeks = new PlanWeekService();
             var workouts = new PlanWorkoutService();
-            weeks.Async(new[] { new PlanWeek { Id = 71, PlanId = 7, SortOrder = 2 }, new PlanWeek { Id = 72, PlanId = 7, SortOrder = 1 } }.ToList());
-            weeks.Async(new[] { new PlanWeek { Id = 73, PlanId = 7, SortOrder = 3 }, new PlanWeek { Id = 74, PlanId = 7, SortOrder = 1 } }.ToList());
-            workouts.Async(Enumerable.Range(0, 5).Select(i => new PlanWorkout { Id = 700 + i, PlanId = 7, Week = i == 4 ? 1 : 0, DayOfWeek = 6 - i }).ToList());
-            workouts.Async(Enumerable.Range(0, 5).Select(i => new PlanWorkout { Id = 800 + i, PlanId = 8, Week = 0, DayOfWeek = i }).ToList());
+            weeks.Async(7, new[] { new PlanWeek { Id = 71, PlanId = 7, SortOrder = 2 }, new PlanWeek { Id = 72, PlanId = 7, SortOrder = 1 } }.ToList());
+            weeks.Async(7, new[] { new PlanWeek { Id = 73, PlanId = 7, SortOrder = 3 }, new PlanWeek { Id = 74, PlanId = 7, SortOrder = 1 } }.ToList());
+            workouts.Async(7, Enumerable.Range(0, 5).Select(i => new PlanWorkout { Id = 700 + i, PlanId = 7, Week = i == 4 ? 1 : 0, DayOfWeek = 6 - i }).ToList());
+            workouts.Async(8, Enumerable.Range(0, 5).Select(i => new PlanWorkout { Id = 800 + i, PlanId = 8, Week = 0, DayOfWeek = i }).ToList());
 
             Assert.Equal(new[] { 74, 73 }, weeks.GetList(7).Select(w => w.Id));
             Assert.Equal(2, weeks.Count(7));

@@ -63,7 +63,7 @@ namespace Rhino.NortaRex.Tests
             var user = users.GetByPhone("13800000004");
             user.Nickname = "赵队长";
 
-            users.UpdateAndSync(user);
+            Assert.True((await users.UpdateAndSync(user)).result);
 
             Assert.Equal("赵队长", users.GetById(user.Id).Nickname);
             await TrainingServerFixture.Eventually(async () => await users.Login("13800000004", "123456") == "" && users.GetById(user.Id).Nickname == "赵队长");
@@ -196,6 +196,7 @@ namespace Rhino.NortaRex.Tests
             Assert.Equal("基础耐力四周", plans.GetById(1).Name);
             Assert.Equal(2, weeks.Count(1));
             Assert.Equal(3, new PlanWorkoutService().GetList(1).Count);
+            Assert.True((await plans.Add(new Plan { Name = "空计划" }, new List<PlanWeek>(), new List<PlanWorkout>())).result);
 
             Assert.True((await plans.DeleteAndSync(plans.GetById(id))).result);
             await plans.Async();

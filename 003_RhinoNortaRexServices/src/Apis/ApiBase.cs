@@ -32,10 +32,10 @@ namespace Rhino.NortaRex.Services.Apis
             set
             {
                 _cookieCollection = value;
-                // Assigning replaces the whole container, so earlier cookies are dropped and only
-                // the given collection is sent. The value must not be null, because
-                // CookieContainer.Add rejects null.
-                httpClientHandler.CookieContainer = new CookieContainer();
+                // The handler's properties cannot change after its first request, so the cookies
+                // are added to its own container: one with the same name, domain and path replaces
+                // the earlier one. The value must not be null, because CookieContainer.Add rejects
+                // null.
                 httpClientHandler.CookieContainer.Add(_cookieCollection);
             }
         }

@@ -66,7 +66,7 @@ namespace Rhino.NortaRex.Services.Apis
         /// <summary>
         /// 更新用户
         /// </summary>
-        public async void Update(t_user currUser)
+        public async Task<JsonResult> Update(t_user currUser)
         {
             var param = new
             {
@@ -84,7 +84,7 @@ namespace Rhino.NortaRex.Services.Apis
                 MaxHeartRate = currUser.MaxHeartRate,
             };
 
-            await PostAsync<JsonResult>("User/UpdateUserSetting", param, false);
+            return await PostAsync<JsonResult>("User/UpdateUserSetting", param, false);
         }
 
         /// <summary>

@@ -36,10 +36,9 @@ namespace Rhino.NortaRex.Services.Apis
                                                                 , bool? isFavorite = null
                                                                 , bool? isRecommend = null)
         {
-            // Values go into the query unescaped, so a searchWord containing '&', '=', '#' or
-            // spaces changes the query the server sees.
+            // The search word is escaped, so '&', '=', '#' or spaces in it reach the server as typed.
             string url = string.Format("Workout/GetList?pageIndex={0}&pageSize={1}&searchWord={2}&sort={3}&sortRule={4}",
-                                                       pageIndex, pageSize, searchWord, sort, sortRule);
+                                                       pageIndex, pageSize, System.Uri.EscapeDataString(searchWord ?? ""), sort, sortRule);
 
             // Each filter value becomes its own repeated key, e.g. times {"30","60"} gives
             // "&times=30&times=60"; a null or empty array adds nothing.
@@ -69,10 +68,10 @@ namespace Rhino.NortaRex.Services.Apis
             JsonResult jsonResult = await GetAsync<JsonResult>(url);
 
             PagedList<TrainingPlanData> list = new PagedList<TrainingPlanData>();
-            // The list returned here always has only the page items added; data is not
-            // null-checked, so a response whose data is not an array throws here.
+            // The list returned here always has only the page items added; a response whose data
+            // is not an array gives an empty list.
             JArray data = jsonResult.data as JArray;
-            for (int i = 0; i < data.Count; i++)
+            for (int i = 0; i < (data?.Count ?? 0); i++)
             {
                 TrainingPlanData item = JsonConvert.DeserializeObject<TrainingPlanData>(data[i].ToString());
                 list.Add(item);
