@@ -71,11 +71,10 @@ namespace Rhino.NortaRex.Tests
             await TrainingServerFixture.Eventually(() => vm.ItemList.Count > 0);
             Assert.Equal("分页21", vm.ItemList[0].Data.name);
 
-            // Each change waits for the list: a change made while a page loads is dropped.
+            // A sort asked for while the search's page loads is loaded after it.
             vm.SearchWord = "分页";
-            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 20 && vm.ItemList.All(c => c.Data.name.StartsWith("分页")));
             vm.Sort(vm.NameSort);
-            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 20 && vm.ItemList[0].Data.name == "分页01");
+            await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 20 && vm.ItemList[0].Data.name == "分页01" && vm.ItemList.All(c => c.Data.name.StartsWith("分页")));
             vm.Load(false);
             await TrainingServerFixture.Eventually(() => vm.ItemList.Count == 21);
             Assert.Equal(Enumerable.Range(1, 21).Select(i => "分页" + i.ToString("00")), vm.ItemList.Select(c => c.Data.name));

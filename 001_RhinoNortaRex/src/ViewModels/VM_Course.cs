@@ -11,6 +11,7 @@ namespace Rhino.NortaRex.ViewModels
         public VM_Course(TrainingPlanData d,Boolean isSelected=false)
         {
             Data = d;
+            _isSelected = isSelected;
         }
 
         /// <summary>

@@ -219,25 +219,36 @@ namespace Rhino.NortaRex.ViewModels
             Sort(UpdateSort);
         }
         /// <summary>
-        /// async void: an exception thrown in LoadAsync cannot be caught by the caller.
+        /// async void: a failed load is written to the console and frees the list for the next one.
         /// </summary>
         public async void Load(bool deleteAll = true)
         {
-            await LoadAsync(deleteAll);
+            try
+            {
+                await LoadAsync(deleteAll);
+            }
+            catch (Exception ex)
+            {
+                flag = false;
+                Console.WriteLine(ex.Message);
+            }
         }
 
         private bool flag = false;
 
+        private bool reload = false;
+
         private List<object> totalCountList;
 
         /// <summary>
-        /// The flag is a re-entry guard, so a request made while another is loading is dropped, not
-        /// queued. If GetList throws, the flag is never cleared and every later load returns early.
+        /// The flag is a re-entry guard: a next page asked for while another is loading is dropped,
+        /// and a new first page (search, filter or sort) is loaded once the current one is in.
         /// </summary>
         public async Task LoadAsync(bool deleteAll = true)
         {
             if (flag)
             {
+                reload |= deleteAll;
                 return;
             }
             flag = true;
@@ -274,6 +285,11 @@ namespace Rhino.NortaRex.ViewModels
             }
 
             flag = false;
+            if (reload)
+            {
+                reload = false;
+                await LoadAsync();
+            }
         }
     }
 }
