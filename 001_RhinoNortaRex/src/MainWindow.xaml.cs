@@ -195,10 +195,12 @@ namespace Rhino.NortaRex
             if (count == 1)
             {
                 fadeOut.Begin();
+                fadingOut = true;
                 // The 400 ms wait matches the fade-out storyboard, so the popup stays visible
-                // until the fade ends; changing one needs the other changed too.
+                // until the fade ends; changing one needs the other changed too. A popup opened
+                // during the fade has already cleared the old one.
                 await Task.Delay(400);
-                gdPopup.Children.Clear();
+                if (fadingOut) { fadingOut = false; gdPopup.Children.Clear(); }
             }
         }
 
@@ -211,9 +213,12 @@ namespace Rhino.NortaRex
             if (count == 0) return;
 
             fadeOut.Begin();
+            fadingOut = true;
             await Task.Delay(400);
-            gdPopup.Children.Clear();
+            if (fadingOut) { fadingOut = false; gdPopup.Children.Clear(); }
         }
+
+        private bool fadingOut;
 
         /// <summary>
         /// 显示Popup Dialog
@@ -221,7 +226,8 @@ namespace Rhino.NortaRex
         public void OpenPopup(UserControl view, bool showCloseBtn = true)
         {
             // The background fades in only for the first popup; later ones stack on top without
-            // replaying it.
+            // replaying it. Popups still fading out go at once.
+            if (fadingOut) { fadingOut = false; gdPopup.Children.Clear(); }
             if (gdPopup.Children.Count == 0)
             {
                 fadeIn.Begin();

@@ -13,10 +13,16 @@ namespace Rhino.NortaRex.CustomControls
     public partial class CollectButton : UserControl
     {
         /// <summary>
-        /// The workout id whose favourite state the button shows.
+        /// The workout id whose favourite state the button shows. Setting Id, from code or through
+        /// a binding, queries the favourite state of the signed-in member at once.
         /// </summary>
         public static readonly DependencyProperty IdProperty =
-            DependencyProperty.Register("Id", typeof(int), typeof(CollectButton));
+            DependencyProperty.Register("Id", typeof(int), typeof(CollectButton), new PropertyMetadata(0, (d, e) =>
+            {
+                var button = (CollectButton)d;
+                var memberWorkout = button._memberWorkoutService.Get(PubCommData.CurrentUser.Id, button.Id);
+                button.IsFavorite = memberWorkout?.IsFavorite == true ? 1 : 0;
+            }));
 
         /// <summary>
         /// Favourite state stored as an int, where 0 means not a favourite and any other value
@@ -39,11 +45,6 @@ namespace Rhino.NortaRex.CustomControls
             set
             {
                 SetValue(IdProperty, value);
-                // Setting Id from code queries the favourite state of the signed-in member at
-                // once. Bindings set the property without going through this setter, so they skip
-                // the query.
-                var memberWorkout = _memberWorkoutService.Get(PubCommData.CurrentUser.Id, Id);
-                IsFavorite = memberWorkout?.IsFavorite == true ? 1 : 0;
             }
         }
         public int IsFavorite

@@ -15,8 +15,8 @@ namespace Rhino.NortaRex.CustomControls
         public WaterMarkTextBox()
         {
             InitializeComponent();
-            // The text-box handlers are attached in Loaded, so text set before loading updates the
-            // hint only through the Text setter.
+            // The text-box handlers are attached in Loaded, which also checks the hint for text set
+            // before loading.
             this.Loaded += WaterMarkTextBox_Loaded;
         }
 
@@ -24,6 +24,7 @@ namespace Rhino.NortaRex.CustomControls
         {
             TextBox.TextChanged += TextBoxBase_OnTextChanged;
             TextBox.LostKeyboardFocus += TextBox_OnLostKeyboardFocus;
+            TextWatermark.Visibility = string.IsNullOrEmpty(TextBox.Text) ? Visibility.Visible : Visibility.Collapsed;
         }
 
         public string Text

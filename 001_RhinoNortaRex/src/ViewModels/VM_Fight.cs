@@ -25,8 +25,8 @@ namespace Rhino.NortaRex.ViewModels
             Workout = vmP.Workout;
             // MainWindow.Instance must already have a window handle. DpiRate is horizontal DPI
             // over 96, so 144 DPI gives 1.5.
-            Graphics g = Graphics.FromHwnd(new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle);
-            DpiRate = g.DpiX / 96f;
+            using (Graphics g = Graphics.FromHwnd(new System.Windows.Interop.WindowInteropHelper(MainWindow.Instance).Handle))
+                DpiRate = g.DpiX / 96f;
         }
         public double DpiRate
         {

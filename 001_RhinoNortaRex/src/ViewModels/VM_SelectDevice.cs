@@ -60,7 +60,7 @@ namespace Rhino.NortaRex.ViewModels
                     {
                         // The sensor type is copied from the device and cannot be set from
                         // outside; a null device leaves the previous type and image in place.
-                        this.RaiseAndSetIfChanged(ref _sensorType, value.Sensor, "Device");
+                        this.RaiseAndSetIfChanged(ref _sensorType, value.Sensor, "SensorType");
                         RaisePropertyChanged("ImgStr");
                         RaisePropertyChanged("Id");
                     }

@@ -109,11 +109,10 @@ namespace Rhino.NortaRex.Views
                                 {
                                     tmpCard.vm.Device_Trainer.Disconnect();
                                     // Removes the discovered entry with the trainer's device
-                                    // number. SingleOrDefault throws if two entries share that
-                                    // number.
+                                    // number and type; a power entry with the same number stays.
                                     antConnector.discoveredDevices.Remove(antConnector.discoveredDevices.Where(x =>
                                             x.searchProfile.deviceNumber == tmpCard.vm.Device_Trainer.searchProfile
-                                                .deviceNumber)
+                                                .deviceNumber && x.searchProfile.deviceType == tmpCard.vm.Device_Trainer.searchProfile.deviceType)
                                         .SingleOrDefault());
                                     // Cleared so later ticks skip this card.
                                     tmpCard.vm.Device_Trainer = null;
@@ -225,8 +224,8 @@ namespace Rhino.NortaRex.Views
                     }
 
                 // Removes every CardAddUser and every card whose device is no longer discovered,
-                // returning its colour to UserColors.
-                for (var i = 0; i < wpDevices.Children.Count; i++)
+                // returning its colour to UserColors. It walks back, so a removal skips no child.
+                for (var i = wpDevices.Children.Count - 1; i >= 0; i--)
                     if (wpDevices.Children[i] is Card c)
                     {
                         if (c is CardAddUser)
@@ -326,18 +325,16 @@ namespace Rhino.NortaRex.Views
         }
 
         /// <summary>
-        /// Rebuilds the snapshot from scratch rather than appending. It stops at the first child
-        /// that is not a CardPrepare2, and the last child is never included.
+        /// Rebuilds the snapshot from scratch rather than appending: every CardPrepare2 in panel
+        /// order, wherever the CardAddUser stands.
         /// </summary>
         public void AddCardToHistoryList(VM_Card c = null)
         {
             cardsHistory.Clear();
             var collection = wpDevices.Children;
-            for (var i = 0; i < collection.Count - 1; i++)
+            for (var i = 0; i < collection.Count; i++)
                 if (collection[i] is CardPrepare2 tmpCard)
                     cardsHistory.Add(tmpCard.vm);
-                else
-                    return;
         }
 
         /// <summary>
@@ -443,7 +440,8 @@ namespace Rhino.NortaRex.Views
                 if (antConnector.usedChannels.Count < antConnector._channels.Count && newCard.vm.Device_HeartRate != null)
                     newCard.vm.Device_HeartRate.Connect();
 
-                wpDevices.Children.Add(newCard);
+                // Before the trailing CardAddUser, where InsertCard and refreshView expect it.
+                wpDevices.Children.Insert(wpDevices.Children.Count - 1, newCard);
             }
         }
 

@@ -220,9 +220,9 @@ namespace Rhino.NortaRex.Views
                     data.Cadence = System.Convert.ToDouble(c.Cadence);
                     data.TargetPower = System.Convert.ToDouble(c.TargetPower);
                     // Speed arrives as text such as "36kph". Divided by 3600 it gives km per
-                    // one-second tick, so 36 kph adds 0.01.
+                    // one-second tick, so 36 kph adds 0.01 to the card's own distance.
                     data.Speed = System.Convert.ToDouble(c.Speed.ToLower().Replace("kph", ""));
-                    Distance += Math.Round((Double)data.Speed / 3600, 4);
+                    Distance = c.PlanWorkoutRecordList.Select(a => a.Distance).LastOrDefault() + Math.Round((Double)data.Speed / 3600, 4);
                     data.Distance = Distance;
 
                     c.PlanWorkoutRecordList.Add(data);
@@ -316,6 +316,8 @@ namespace Rhino.NortaRex.Views
             storyboard.Completed += (object s, EventArgs ee) =>
             {
                 this.t54321.Visibility = Visibility.Hidden;
+                // Closed during the countdown: the view has been left and the ride never starts.
+                if (!IsLoaded) return;
 
 
 
@@ -378,12 +380,18 @@ namespace Rhino.NortaRex.Views
         private async Task SaveAndUpdateAsync()
         {
             EndTime = DateTime.Now;
-            CalcAfterRide();
             string id = Guid.NewGuid().ToString();
-            SaveChart(id);
-            SaveFileData(id);
-           
-            await SaveDataAsync();
+            try
+            {
+                CalcAfterRide();
+                SaveChart(id);
+                SaveFileData(id);
+                await SaveDataAsync();
+            }
+            catch (Exception ex)
+            {
+                MsgBox.Show("保存数据失败:" + ex.Message, "确定", "提示");
+            }
             // Card data is cleared only after the save and upload, which read
             // PlanWorkoutRecordList and FileData.
             ReFreshData();
@@ -395,12 +403,15 @@ namespace Rhino.NortaRex.Views
             string base64String = Web.InvokeScript("CSharp_GetImg").ToString().Replace("data:image/png;base64,", "").Replace("data:image/jgp;base64,", "").Replace("data:image/jpg;base64,", "").Replace("data:image/jpeg;base64,", "");
 
             ImgData = Convert.FromBase64String(base64String);
-            Bitmap bitmap = new Bitmap(System.Drawing.Image.FromStream(new MemoryStream(ImgData)));
-            MemoryStream stream = new MemoryStream();
+            using (var source = System.Drawing.Image.FromStream(new MemoryStream(ImgData)))
+            using (Bitmap bitmap = new Bitmap(source))
+            {
+                MemoryStream stream = new MemoryStream();
 
 
-            string imgPath = FileHelper.GetDataDire("WorkoutRecords") + "/" + id + ".png";
-            bitmap.Save(imgPath, System.Drawing.Imaging.ImageFormat.Png);
+                string imgPath = FileHelper.GetDataDire("WorkoutRecords") + "/" + id + ".png";
+                bitmap.Save(imgPath, System.Drawing.Imaging.ImageFormat.Png);
+            }
         }
         private void SaveFileData(string id)
         {
@@ -409,7 +420,8 @@ namespace Rhino.NortaRex.Views
                 string file_text = "";
                 if (c.PlanWorkoutRecordList.Count > 0)
                 {
-                    string filePath = FileHelper.GetDataDire("WorkoutRecords") + "/" + id + ".txt";
+                    // One file per card, so each rider's samples and intervals stay apart.
+                    string filePath = FileHelper.GetDataDire("WorkoutRecords") + "/" + id + "_" + vm.CardList.IndexOf(c) + ".txt";
                     FileInfo fstore = new FileInfo(filePath);
                     using (FileStream fstream = fstore.OpenWrite())
                     {
@@ -777,7 +789,7 @@ namespace Rhino.NortaRex.Views
                     Stop();
                    // Not awaited. CalcAfterRide and the file writes run synchronously before the
                    // first real await, so the card values are set before ShowRank. The upload and
-                   // the navigation finish later.
+                   // the navigation finish later; a failure is shown, then the view leaves.
                    _ =  SaveAndUpdateAsync();
                   
                     this.ShowRank();

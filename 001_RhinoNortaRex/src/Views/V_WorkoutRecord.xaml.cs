@@ -95,17 +95,16 @@ namespace Rhino.NortaRex.Views
         }
 
         /// <summary>
-        /// WorkoutRecords must not be empty. Count 0 makes the averages divide by zero, and Max
-        /// throws.
+        /// A record file with no samples shows 0 for the heart-rate and cadence figures.
         /// </summary>
         public void BindData()
         {
             // The average is integer division, so it is truncated. For example, a sum of 1505 over
             // 10 samples gives 150.
-            var avgHeart = (int)workoutRecordFileReader.WorkoutRecords.Sum(w => w.HeartRate) / workoutRecordFileReader.WorkoutRecords.Count;
-            var maxHeart = workoutRecordFileReader.WorkoutRecords.Max(w => w.HeartRate);
-            var avgCadence = workoutRecordFileReader.WorkoutRecords.Sum(w => w.Cadence) / workoutRecordFileReader.WorkoutRecords.Count;
-            var maxCadence = workoutRecordFileReader.WorkoutRecords.Max(w => w.Cadence);
+            var avgHeart = (int)workoutRecordFileReader.WorkoutRecords.Sum(w => w.HeartRate) / Math.Max(workoutRecordFileReader.WorkoutRecords.Count, 1);
+            var maxHeart = workoutRecordFileReader.WorkoutRecords.Select(w => w.HeartRate).DefaultIfEmpty().Max();
+            var avgCadence = workoutRecordFileReader.WorkoutRecords.Sum(w => w.Cadence) / Math.Max(workoutRecordFileReader.WorkoutRecords.Count, 1);
+            var maxCadence = workoutRecordFileReader.WorkoutRecords.Select(w => w.Cadence).DefaultIfEmpty().Max();
 
             var tSpan = new TimeSpan(0, 0, (int)_workoutRecord.TotalTicks);
 

@@ -38,8 +38,8 @@ namespace Rhino.NortaRex.Views
         /// </summary>
         public static ImageSource BitmapFromUri(Uri source)
         {
-            if (!File.Exists(source.AbsolutePath)) return null;
-            var imagebytes = File.ReadAllBytes(source.AbsolutePath);
+            if (!File.Exists(source.LocalPath)) return null;
+            var imagebytes = File.ReadAllBytes(source.LocalPath);
             if (imagebytes == null || !imagebytes.Any()) return null;
             var bitmapimage = new BitmapImage();
             bitmapimage.BeginInit();

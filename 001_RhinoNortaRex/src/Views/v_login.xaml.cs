@@ -8,6 +8,8 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Security.Cryptography;
+using System.Text;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
@@ -38,7 +40,18 @@ namespace Rhino.NortaRex.Views
             this.autoLogin.IsChecked = _globalSettingService.GetValue<bool>("AutoLogin");
             if (this.rememberPwd.IsChecked == true)
             {
-                var loginInfo = _globalSettingService.GetValue<string>("LoginInfo").FromBase64String();
+                // The saved phone and password are protected for this Windows user.
+                var saved = _globalSettingService.GetValue<string>("LoginInfo") ?? "";
+                string loginInfo;
+                try
+                {
+                    loginInfo = Encoding.UTF8.GetString(ProtectedData.Unprotect(Convert.FromBase64String(saved), null, DataProtectionScope.CurrentUser));
+                }
+                catch (CryptographicException)
+                {
+                    // A value saved before it was protected reads as it was; the next sign-in protects it.
+                    loginInfo = saved.FromBase64String();
+                }
                 if (!string.IsNullOrWhiteSpace(loginInfo))
                 {
                     this.txtPhone.Text = loginInfo.Split(new[] { ',' }, 2)[0];/*手机号码*/
@@ -134,7 +147,7 @@ namespace Rhino.NortaRex.Views
                 _globalSettingService.Update("AutoLogin", this.autoLogin.IsChecked.GetValueOrDefault().ToString());
                 if (this.rememberPwd.IsChecked == true)
                 {
-                    var loginInfoValue = (this.txtPhone.Text + ",").Insert((this.txtPhone.Text + ",").Length, this.txtPwd.Password).ToBase64String();
+                    var loginInfoValue = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes((this.txtPhone.Text + ",").Insert((this.txtPhone.Text + ",").Length, this.txtPwd.Password)), null, DataProtectionScope.CurrentUser));
                     _globalSettingService.Update("LoginInfo", loginInfoValue);
 
                 }
@@ -229,9 +242,12 @@ namespace Rhino.NortaRex.Views
 
         private async void txtPwd_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return)
+            // Enter takes the button's place, so a sign-in already under way is not started twice.
+            if (e.Key == Key.Return && btnLogin.IsEnabled)
             {
+                btnLogin.IsEnabled = false;
                 await LoginStart();
+                btnLogin.IsEnabled = true;
             }
         }
 

@@ -68,6 +68,10 @@ namespace Rhino.NortaRex.Views
 			{
 				b = z.ToList()[0];
 			}
+			if (b == null)
+			{
+				return licdv;
+			}
 			var y = from a in vm.Data.cdlist where a.Seconds < ticks select a;
 			int i = 0;
 			if (y == null || y.ToList().Count == 0)
@@ -76,10 +80,10 @@ namespace Rhino.NortaRex.Views
 					return licdv;
                 }
 				TimeSpan ts = new TimeSpan(0, 0, ticks);
-				i = ts.Seconds - 1;
+				i = (int)ts.TotalSeconds - 1;
 				for (int j = i; j > 0; j--)
 				{
-					var sec = ts.Seconds - j;
+					var sec = (int)ts.TotalSeconds - j;
 					Model.CourseDataVerbose a = new Model.CourseDataVerbose();
 					a.FtpPercent = (float)b.FtpPercent;
 					a.Seconds = sec;
@@ -92,13 +96,13 @@ namespace Rhino.NortaRex.Views
 				var b1 = y.ToList()[y.ToList().Count - 1];
 				TimeSpan t1 = new TimeSpan(0, 0, b.Seconds);
 				TimeSpan t2 = new TimeSpan(0, 0, b1.Seconds);
-				i = t1.Seconds - t2.Seconds - 1;
-				double z1 = (b.FtpPercent - b1.FtpPercent) / i;
-				for (int j = i; j > t2.Seconds; j--)
+				i = (int)(t1.TotalSeconds - t2.TotalSeconds) - 1;
+				double z1 = (b.FtpPercent - b1.FtpPercent) / (i + 1.0);
+				for (int j = i; j > 0; j--)
 				{
-					var sec = t1.Seconds - j;
+					var sec = (int)t1.TotalSeconds - j;
 
-					var g = b1.FtpPercent + z1 * sec;
+					var g = b1.FtpPercent + z1 * (sec - t2.TotalSeconds);
 					Model.CourseDataVerbose a = new Model.CourseDataVerbose();
 					a.FtpPercent = (float)g;
 					a.Seconds = sec;
