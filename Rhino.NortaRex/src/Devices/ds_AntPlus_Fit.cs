@@ -50,7 +50,6 @@ namespace Rhino.NortaRex.Devices
     public ds_AntPlus_Fit()
       : base("Ant+骑行台", racerSportType.Unknown, SensorType.Trainer)
     {
-      return;
     }
 
     // 人员训练台profile(业务流程:4.5.5.4)
@@ -131,9 +130,7 @@ namespace Rhino.NortaRex.Devices
 
         // The field is in 0.001 m/s. For example, 8333 gives 8.333 m/s, which is 30.0 km/h, so
         // Speed holds km/h.
-        double currentspeed = Convert.ToDouble(speed * 1.0 / 1000) * 60 * 60 / 1000;
-
-        Speed = currentspeed;
+        Speed = speed * 1.0 / 1000 * 60 * 60 / 1000;
 
         // Not reached when parsing throws, so a short page does not refresh the message time.
         lastMsgTime = DateTime.Now;

@@ -21,7 +21,6 @@ namespace Rhino.NortaRex.Devices
     public ds_AntPlus_HeartRate()
       : base("Ant+心率带", racerSportType.Unknown, SensorType.HeartRate)
     {
-      return;
     }
 
     protected override ds_AntPlus.AntChannelProfile getDefaultSearchProfile()
@@ -37,8 +36,7 @@ namespace Rhino.NortaRex.Devices
       if (response.responseID == (byte)ANT_ReferenceLibrary.ANTMessageID.BROADCAST_DATA_0x4E)
       {
         // Byte 8, the last data byte, is read on every broadcast regardless of page number.
-        var heartRate = response.messageContents[8];
-        HeartRate = heartRate;
+        HeartRate = response.messageContents[8];
       }
     }
     #endregion

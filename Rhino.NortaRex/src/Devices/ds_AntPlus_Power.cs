@@ -36,7 +36,7 @@ namespace Rhino.NortaRex.Devices
         {
             // Device type 11 with device number 0 and transmission type 0 searches for any power
             // sensor, and 8182 is the channel period in 1/32768 s counts.
-            AntChannelProfile antChannelProfile = new AntChannelProfile
+            return new AntChannelProfile
             {
                 rfOffset = 57,
                 transType = 0,
@@ -46,24 +46,22 @@ namespace Rhino.NortaRex.Devices
                 pairingEnabled = false
                 
             };
-            return antChannelProfile;
         }
-        private List<int> list = new List<int>();
+        private List<int> loggedPages = new List<int>();
         protected override void handleNonRxFailChannelResponse(ANT_Response response)
         {
-            if (list.Contains((int)response.messageContents[1]) == false)
+            if (loggedPages.Contains(response.messageContents[1]) == false)
             {
-                list.Add((int)response.messageContents[1]);
-                Console.WriteLine((int)response.messageContents[1]);
+                loggedPages.Add(response.messageContents[1]);
+                Console.WriteLine(response.messageContents[1]);
             }
            
-            // Only broadcast data (response ID 78) carries a power page, so every other response
-            // is ignored here.
-            if (response.responseID == 78)
+            // Only broadcast data carries a power page, so every other response is ignored here.
+            if (response.responseID == (byte)ANT_ReferenceLibrary.ANTMessageID.BROADCAST_DATA_0x4E)
             {
-                byte num1 = response.messageContents[1];
+                byte pageNumber = response.messageContents[1];
                 // 0x10 - LSB Standard Power Only主功力单
-                if (num1 == 16)
+                if (pageNumber == 16)
                 {
                     // Remove message id from payload
                     byte[] dataArray =
@@ -91,7 +89,7 @@ namespace Rhino.NortaRex.Devices
                         Cadence = 0;
                 }
                 // LSB Torque Only
-                else if (num1 == 18)
+                else if (pageNumber == 18)
                 {
                     byte[] dataArray = response.messageContents.Skip(1).ToArray();
                     byte eventCount = dataArray[1];
@@ -106,7 +104,7 @@ namespace Rhino.NortaRex.Devices
                     Power = _torquePowerDataCalculator.Power;
                 }
                 // LSB Crank Torque Frequency
-                else if (num1 == 32)
+                else if (pageNumber == 32)
                 {
                     byte[] dataArray = response.messageContents.Skip(1).ToArray();
                     byte eventCount = dataArray[1];

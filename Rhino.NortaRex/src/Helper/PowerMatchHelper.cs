@@ -67,7 +67,7 @@ namespace Rhino.NortaRex.Helper
 
       // Half the average gap is applied per step. An average of 12 gives 6, and an average of 30
       // gives 15, clamped to 8. Math.Round rounds halves to even by default, so 2.5 becomes 2.
-      var target = (double)_differenceHistory.Average() / 2;
+      var target = _differenceHistory.Average() / 2;
       target = System.Math.Round(target, 0); //We use offsets which are whole numbers, so we want to use whole numbers here.
 
       if (target > MaxStepSize)
