@@ -245,13 +245,13 @@ namespace Rhino.NortaRex.ViewModels
             // Items are first numbered in card order; the sort on the next step renumbers them.
             for (int i = 0; i < vmF.CardList.Count; i++)
             {
-                VM_Card item = vmF.CardList[i];
-                Item item1 = new Item(item.User, (i + 1).ToString());
-                item1.NP = item.NP;
-                item1.Calorie = item.Calorie;
+                VM_Card card = vmF.CardList[i];
+                Item item = new Item(card.User, (i + 1).ToString());
+                item.NP = card.NP;
+                item.Calorie = card.Calorie;
                 // The card keeps the rate as a fraction (0.8746); the ranking shows it in percent.
-                item1.MatchingRate = item.MatchingRate * 100;
-                ItemList.Add(item1);
+                item.MatchingRate = card.MatchingRate * 100;
+                ItemList.Add(item);
             }
             // By default the ranking opens sorted by matching rate, descending, which also sets
             // the arrow on that column header.

@@ -229,29 +229,29 @@ namespace Rhino.NortaRex.ViewModels
             }
             catch (Exception ex)
             {
-                flag = false;
+                isLoading = false;
                 Console.WriteLine(ex.Message);
             }
         }
 
-        private bool flag = false;
+        private bool isLoading = false;
 
         private bool reload = false;
 
         private List<object> totalCountList;
 
         /// <summary>
-        /// The flag is a re-entry guard: a next page asked for while another is loading is dropped,
+        /// isLoading is a re-entry guard: a next page asked for while another is loading is dropped,
         /// and a new first page (search, filter or sort) is loaded once the current one is in.
         /// </summary>
         public async Task LoadAsync(bool deleteAll = true)
         {
-            if (flag)
+            if (isLoading)
             {
                 reload |= deleteAll;
                 return;
             }
-            flag = true;
+            isLoading = true;
             pageIndex++;
             // Pages hold 20 items; deleteAll set to false appends the next page to the list
             // already shown.
@@ -261,7 +261,7 @@ namespace Rhino.NortaRex.ViewModels
                 this.ItemList.Clear();
             }
 
-            var temp = await _workoutService.GetList(
+            var page = await _workoutService.GetList(
                 pageIndex,
                 pageSize,
                 SearchWord,
@@ -273,18 +273,18 @@ namespace Rhino.NortaRex.ViewModels
                 FilterViewModel.SelectedIFs.ToArray(),
                 FilterViewModel.SelectedIntervals.ToArray()
                 );
-            WorkoutCount = temp.TotalCount;
+            WorkoutCount = page.TotalCount;
 
             // The result is cast to List<TrainingPlanData>; if it is not one, the cast gives null
             // and the foreach throws.
-            foreach (var item in temp as List<TrainingPlanData>)
+            foreach (var item in page as List<TrainingPlanData>)
             {
                 // IF is rounded to two decimals for display before being wrapped.
                 item.IF = (float)Math.Round(item.IF, 2);
                 this.ItemList.Add(new VM_Course(item, false));
             }
 
-            flag = false;
+            isLoading = false;
             if (reload)
             {
                 reload = false;

@@ -182,7 +182,7 @@ namespace Rhino.NortaRex.Views
                 {
                     // Live power as a percent of the rider's FTP. 250 W with an FTP of 200 is
                     // pushed as 125.
-                    var ftp = System.Convert.ToDouble(vm.CardList[i].Power) / vm.CardList[i].User.FTP * 100;
+                    var ftp = vm.CardList[i].Power / vm.CardList[i].User.FTP * 100;
                     Web.InvokeScript("CSharp_PushData", new object[] { i, (int)ftp });
                 }
                 Web.InvokeScript("CSharp_MoveTimeLine");
@@ -215,14 +215,14 @@ namespace Rhino.NortaRex.Views
                     foreach (var p in new[] { "Power", "Cadence", "HeartRate", "Speed" }) c.RaisePropertyChanged(p);
                     var data = new WorkoutData();
                     data.Ticks = TimeCount;
-                    data.Power = System.Convert.ToDouble(c.Power);
-                    data.HeartRate = System.Convert.ToInt32(System.Convert.ToDouble(c.HeartRate));
-                    data.Cadence = System.Convert.ToDouble(c.Cadence);
+                    data.Power = c.Power;
+                    data.HeartRate = c.HeartRate;
+                    data.Cadence = c.Cadence;
                     data.TargetPower = System.Convert.ToDouble(c.TargetPower);
                     // Speed arrives as text such as "36kph". Divided by 3600 it gives km per
                     // one-second tick, so 36 kph adds 0.01 to the card's own distance.
                     data.Speed = System.Convert.ToDouble(c.Speed.ToLower().Replace("kph", ""));
-                    Distance = c.PlanWorkoutRecordList.Select(a => a.Distance).LastOrDefault() + Math.Round((Double)data.Speed / 3600, 4);
+                    Distance = c.PlanWorkoutRecordList.Select(a => a.Distance).LastOrDefault() + Math.Round(data.Speed / 3600, 4);
                     data.Distance = Distance;
 
                     c.PlanWorkoutRecordList.Add(data);
@@ -486,7 +486,7 @@ namespace Rhino.NortaRex.Views
                 c.Calorie = c.PlanWorkoutRecordList.Sum(a => a.Power) / 1000;
                 // Only ticks before the workout end are counted. Seconds with no positive target
                 // score 0 and pull the average down.
-                c.MatchingRate = Math.Round(c.PlanWorkoutRecordList.Where(i => i.Ticks < vm.Workout.TotalTicks).Select(i => i.TargetPower <= 0 ? 0 : Mathcing(i)).Average(), 4);
+                c.MatchingRate = Math.Round(c.PlanWorkoutRecordList.Where(i => i.Ticks < vm.Workout.TotalTicks).Select(i => i.TargetPower <= 0 ? 0 : Matching(i)).Average(), 4);
 
 
             }
@@ -541,7 +541,7 @@ namespace Rhino.NortaRex.Views
                     };
                     pvpData.WorkoutRecord = record;
                     var list = c.PlanWorkoutRecordList;
-                    var record2 = new WorkoutRecordRanking()
+                    var ranking = new WorkoutRecordRanking()
                     {
                         WorkoutRecordId = record.Id,
                         WorkoutId = record.WorkoutId,
@@ -560,7 +560,7 @@ namespace Rhino.NortaRex.Views
                         AverageHeartRate = Math.Floor(c.PlanWorkoutRecordList.Average(a => a.HeartRate.Value)),
                         MaxHeartRate = c.PlanWorkoutRecordList.Max(a => a.HeartRate.Value),
                     };
-                    pvpData.WorkoutRecordRanking = record2;
+                    pvpData.WorkoutRecordRanking = ranking;
                     pvpData.ImgData = ImgData;
                     pvpData.Data = c.FileData;
                     pvpDataList.Add(pvpData);
@@ -605,7 +605,7 @@ namespace Rhino.NortaRex.Views
                 }
                 // Keyed by the tick at the start of the window. The value is the window's average
                 // power, rounded.
-                rankingList.Add(list[i].Ticks, Math.Round((double)newList.Average(s => s.Power)));
+                rankingList.Add(list[i].Ticks, Math.Round(newList.Average(s => s.Power)));
 
             }
             // When several windows tie for the maximum, the first one is returned.
@@ -632,7 +632,7 @@ namespace Rhino.NortaRex.Views
             double s = 1.0 / 4;
             // Fewer than 30 samples gives an NP of 0.
             if (npList.Count == 0) { return 0; };
-            return Math.Pow((double)npList.Sum() / npList.Count, s);
+            return Math.Pow(npList.Sum() / npList.Count, s);
         }
 
 
@@ -719,7 +719,7 @@ namespace Rhino.NortaRex.Views
             }
         }
 
-        private double Mathcing(WorkoutData item)
+        private double Matching(WorkoutData item)
         {
             // Match score is 1 minus the relative error. 180 W against a 200 W target gives 0.9.
             // Any miss larger than the target itself scores 0.

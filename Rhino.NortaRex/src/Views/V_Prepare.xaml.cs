@@ -45,7 +45,7 @@ namespace Rhino.NortaRex.Views
             mainWindow.OpenPopup(uc, true);
         }
 
-        private void BtnStartFignt_Click(object sender, RoutedEventArgs e)
+        private void BtnStartFight_Click(object sender, RoutedEventArgs e)
         {
             // Starting with no workout opens workout selection instead of starting.
             if (vm.Workout == null)

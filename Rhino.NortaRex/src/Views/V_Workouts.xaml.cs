@@ -40,23 +40,23 @@ namespace Rhino.NortaRex.Views
         {
         }
 
-        private bool flag = false;
+        private bool isLoading = false;
 
         /// <summary>
-        /// Loads more rows when the viewport comes within 150 px of the bottom. flag blocks
+        /// Loads more rows when the viewport comes within 150 px of the bottom. isLoading blocks
         /// re-entry while Load runs, and an offset of 0 (top or initial layout) is ignored.
         /// </summary>
         private void ScrollViewer_ScrollChanged(object sender, ScrollChangedEventArgs e)
         {
-            if (flag)
+            if (isLoading)
                 return;
             if (e.VerticalOffset <= 0)
                 return;
             if (e.ExtentHeight - (e.VerticalOffset + e.ViewportHeight) < 150)
             {
-                flag = true;
+                isLoading = true;
                 ViewModel.Load(false);
-                flag = false;
+                isLoading = false;
             }
         }
 

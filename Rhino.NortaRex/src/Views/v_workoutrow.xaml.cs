@@ -61,23 +61,23 @@ namespace Rhino.NortaRex.Views
 
         public List<Model.CourseDataVerbose> TargetPowerPercent(int ticks)
 		{
-			List<Model.CourseDataVerbose> licdv = new List<Model.CourseDataVerbose>();
-			Model.CourseData b = null;
-			var z = from a in vm.Data.cdlist where a.Seconds == ticks select a;
-			if (z.ToList().Count > 0)
+			List<Model.CourseDataVerbose> result = new List<Model.CourseDataVerbose>();
+			Model.CourseData point = null;
+			var atTicks = from a in vm.Data.cdlist where a.Seconds == ticks select a;
+			if (atTicks.ToList().Count > 0)
 			{
-				b = z.ToList()[0];
+				point = atTicks.ToList()[0];
 			}
-			if (b == null)
+			if (point == null)
 			{
-				return licdv;
+				return result;
 			}
-			var y = from a in vm.Data.cdlist where a.Seconds < ticks select a;
+			var before = from a in vm.Data.cdlist where a.Seconds < ticks select a;
 			int i = 0;
-			if (y == null || y.ToList().Count == 0)
+			if (before == null || before.ToList().Count == 0)
 			{
 				if(ticks == 0) {
-					return licdv;
+					return result;
                 }
 				TimeSpan ts = new TimeSpan(0, 0, ticks);
 				i = (int)ts.TotalSeconds - 1;
@@ -85,32 +85,32 @@ namespace Rhino.NortaRex.Views
 				{
 					var sec = (int)ts.TotalSeconds - j;
 					Model.CourseDataVerbose a = new Model.CourseDataVerbose();
-					a.FtpPercent = (float)b.FtpPercent;
+					a.FtpPercent = point.FtpPercent;
 					a.Seconds = sec;
-					licdv.Add(a);
+					result.Add(a);
 				}
 			}
 			else
 			{
 
-				var b1 = y.ToList()[y.ToList().Count - 1];
-				TimeSpan t1 = new TimeSpan(0, 0, b.Seconds);
-				TimeSpan t2 = new TimeSpan(0, 0, b1.Seconds);
-				i = (int)(t1.TotalSeconds - t2.TotalSeconds) - 1;
-				double z1 = (b.FtpPercent - b1.FtpPercent) / (i + 1.0);
+				var previous = before.ToList()[before.ToList().Count - 1];
+				TimeSpan pointTime = new TimeSpan(0, 0, point.Seconds);
+				TimeSpan previousTime = new TimeSpan(0, 0, previous.Seconds);
+				i = (int)(pointTime.TotalSeconds - previousTime.TotalSeconds) - 1;
+				double slope = (point.FtpPercent - previous.FtpPercent) / (i + 1.0);
 				for (int j = i; j > 0; j--)
 				{
-					var sec = (int)t1.TotalSeconds - j;
+					var sec = (int)pointTime.TotalSeconds - j;
 
-					var g = b1.FtpPercent + z1 * (sec - t2.TotalSeconds);
+					var percent = previous.FtpPercent + slope * (sec - previousTime.TotalSeconds);
 					Model.CourseDataVerbose a = new Model.CourseDataVerbose();
-					a.FtpPercent = (float)g;
+					a.FtpPercent = (float)percent;
 					a.Seconds = sec;
 
-					licdv.Add(a);
+					result.Add(a);
 				}
 			}
-			return licdv;
+			return result;
 		}
 
         private void Xlkc_SelecetOK()

@@ -14,7 +14,7 @@ namespace Rhino.NortaRex.Views.Cards
         /// <summary>
         /// Unlike the empty card, device must not be null, because its State is read right away.
         /// </summary>
-        public CardPrepare1(AntConnector avgdmgr, ds_AntPlus device)
+        public CardPrepare1(AntConnector connector, ds_AntPlus device)
         {
             InitializeComponent();
 
@@ -34,7 +34,7 @@ namespace Rhino.NortaRex.Views.Cards
             VisualStateManager.GoToState(this, device.State.ToString(), false);
 
             DataContext = vm;
-            antConnector = avgdmgr;
+            antConnector = connector;
             this.device = device;
             vm.Device_Trainer = device;
 

@@ -15,7 +15,7 @@ namespace Rhino.NortaRex.Views.Cards
         /// Card for a device found on the receiver; the device also fills the trainer slot on the
         /// view model.
         /// </summary>
-        public CardPrepare2(AntConnector avgdmgr, ds_AntPlus device)
+        public CardPrepare2(AntConnector connector, ds_AntPlus device)
         {
             InitializeComponent();
 
@@ -35,7 +35,7 @@ namespace Rhino.NortaRex.Views.Cards
             });
 
             DataContext = vm;
-            antConnector = avgdmgr;
+            antConnector = connector;
             this.device = device;
             vm.Device_Trainer = device;
         }
