@@ -22,9 +22,9 @@ namespace Rhino.NortaRex.Services
             return await roomApi.GetMyList();
         }
 
-        public async Task<JsonResult> PostPvpDataAsync(object info, List<PvpData> data, bool userGZip = false)
+        public async Task<JsonResult> PostPvpDataAsync(object info, List<PvpData> data, bool useGZip = false)
         {
-            return await roomApi.PostPvpDataAsync(info, data, userGZip);
+            return await roomApi.PostPvpDataAsync(info, data, useGZip);
         }
 
         /// <summary>

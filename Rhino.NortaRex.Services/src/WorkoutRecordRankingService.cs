@@ -54,8 +54,8 @@ namespace Rhino.NortaRex.Services
 
         public async Task Sync(WorkoutRecordRanking info)
         {
-            var flag = await _workoutRecordRankingApi.Sync(info);
-            if (flag)
+            var synced = await _workoutRecordRankingApi.Sync(info);
+            if (synced)
             {
                 info.SyncState = (int)SyncState.Synced;
                 Update(info);

@@ -68,7 +68,7 @@ namespace Rhino.NortaRex.Services
         /// <param name="ifs"></param>
         /// <param name="intervals"></param>
         /// <returns></returns>
-        public PagedList<TrainingPlanData> GerAllTrainingPlanDataAndGZ(t_user currentUser, int pageIndex, int pageSize, string name = "", string sort = "", string sortRule = "", string[] times = null, string[] targets = null, string[] tss = null, string[] ifs = null, string[] intervals = null)
+        public PagedList<TrainingPlanData> GetAllTrainingPlanDataAndGZ(t_user currentUser, int pageIndex, int pageSize, string name = "", string sort = "", string sortRule = "", string[] times = null, string[] targets = null, string[] tss = null, string[] ifs = null, string[] intervals = null)
         {
             // Positional values for the ? placeholders; the same array is reused for the page
             // query and the count query, so both must see the same placeholders.

@@ -110,7 +110,7 @@ Api("POST", "/User/GetBindQrCode", (_, m, _) =>
 });
 
 // Workout catalogue and favourites, in the server's database
-Api("GET", "/Workout/GetList", (ctx, m, _) => Ok(workouts.GerAllTrainingPlanDataAndGZ(new t_user { Id = m.Id, FTP = m.FTP },
+Api("GET", "/Workout/GetList", (ctx, m, _) => Ok(workouts.GetAllTrainingPlanDataAndGZ(new t_user { Id = m.Id, FTP = m.FTP },
     int.Parse(Query(ctx, "pageIndex")), int.Parse(Query(ctx, "pageSize")), Query(ctx, "searchWord"), Query(ctx, "sort"), Query(ctx, "sortRule"),
     ctx.Request.Query["times"].ToArray(), ctx.Request.Query["targets"].ToArray(), ctx.Request.Query["tss"].ToArray(),
     ctx.Request.Query["ifs"].ToArray(), ctx.Request.Query["intervals"].ToArray())));

@@ -65,8 +65,8 @@ namespace Rhino.NortaRex.Tests
             new MemberWorkoutService().Add(new MemberWorkout { MemberId = 501, WorkoutId = 8101, IsFavorite = true });
             new MemberWorkoutService().Add(new MemberWorkout { MemberId = 501, WorkoutId = 8199, IsFavorite = true });
 
-            var page0 = service.GerAllTrainingPlanDataAndGZ(user, 0, 2, "短", "时长", "asc", new[] { "≤30" }, null, new[] { "很低（≤30）" }, new[] { "很低（≤0.6）" }, new[] { "一区恢复", "二区恢复" });
-            var page1 = service.GerAllTrainingPlanDataAndGZ(user, 1, 2, "短", "时长", "asc", new[] { "≤30" });
+            var page0 = service.GetAllTrainingPlanDataAndGZ(user, 0, 2, "短", "时长", "asc", new[] { "≤30" }, null, new[] { "很低（≤30）" }, new[] { "很低（≤0.6）" }, new[] { "一区恢复", "二区恢复" });
+            var page1 = service.GetAllTrainingPlanDataAndGZ(user, 1, 2, "短", "时长", "asc", new[] { "≤30" });
 
             Assert.Equal(new[] { "短C", "短A" }, page0.Select(d => d.name));
             Assert.Equal(3, page0.TotalCount);
@@ -87,19 +87,19 @@ namespace Rhino.NortaRex.Tests
             service.Add(new Workout { Id = 8203, Name = "规则丙", IsActive = 0, TotalTicks = 2700, Tss = 60, IntensityFactor = 0.62f, Type = 3 });
 
             // "不限" cancels its whole group, even beside another label.
-            Assert.Equal(2, service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", times: new[] { "不限", "≤30" }).TotalCount);
+            Assert.Equal(2, service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", times: new[] { "不限", "≤30" }).TotalCount);
             // Shared range edges match both neighbours: 2700 s is in 30-45 and in 45-60, TSS 130 in 中 and 高.
-            Assert.Equal(2, service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", times: new[] { "45-60" }).TotalCount);
-            Assert.Equal("规则甲", Assert.Single(service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", tss: new[] { "中（80-130）" })).name);
-            Assert.Equal("规则甲", Assert.Single(service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", tss: new[] { "高（130-180）" })).name);
+            Assert.Equal(2, service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", times: new[] { "45-60" }).TotalCount);
+            Assert.Equal("规则甲", Assert.Single(service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", tss: new[] { "中（80-130）" })).name);
+            Assert.Equal("规则甲", Assert.Single(service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", tss: new[] { "高（130-180）" })).name);
             // A goal pairs a duration band with an intensity window.
-            Assert.Equal("规则甲", Assert.Single(service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", targets: new[] { "挑战自我" })).name);
-            Assert.Equal("规则乙", Assert.Single(service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", ifs: new[] { "低（0.6-0.7）" })).name);
-            Assert.Equal("规则乙", Assert.Single(service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", intervals: new[] { "三区节奏" })).name);
+            Assert.Equal("规则甲", Assert.Single(service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", targets: new[] { "挑战自我" })).name);
+            Assert.Equal("规则乙", Assert.Single(service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", ifs: new[] { "低（0.6-0.7）" })).name);
+            Assert.Equal("规则乙", Assert.Single(service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", intervals: new[] { "三区节奏" })).name);
             // Any sort rule but "asc" sorts descending (甲 U+7532 comes after 乙 U+4E59).
-            Assert.Equal(new[] { "规则乙", "规则甲" }, service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", "名称", "asc").Select(d => d.name));
-            Assert.Equal(new[] { "规则甲", "规则乙" }, service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", "名称", "").Select(d => d.name));
-            Assert.Throws<InvalidOperationException>(() => service.GerAllTrainingPlanDataAndGZ(user, 0, 10, "规则", intervals: new[] { "不是区间" }));
+            Assert.Equal(new[] { "规则乙", "规则甲" }, service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", "名称", "asc").Select(d => d.name));
+            Assert.Equal(new[] { "规则甲", "规则乙" }, service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", "名称", "").Select(d => d.name));
+            Assert.Throws<InvalidOperationException>(() => service.GetAllTrainingPlanDataAndGZ(user, 0, 10, "规则", intervals: new[] { "不是区间" }));
 
             Assert.Equal("(a) ", CommonHelper.RemoveLast("(a) OR", "or"));
             Assert.Equal("(a) ", CommonHelper.RemoveLast("(a) Or", "or"));
