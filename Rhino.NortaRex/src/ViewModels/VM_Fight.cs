@@ -41,8 +41,7 @@ namespace Rhino.NortaRex.ViewModels
         public async Task<string> loadWo()
         {
             this.wo = await new WorkoutService().GetDetail(Workout.id);
-            var enc = new System.Text.UTF8Encoding();
-            WorkOutData = enc.GetString(wo.Data);
+            WorkOutData = new UTF8Encoding().GetString(wo.Data);
             return WorkOutData;
         }
 

@@ -57,7 +57,6 @@ namespace Rhino.NortaRex.Views
             {
                 if (found) ReLinkHistoryCard(); else UsbDisLink();
             });
-            var tmpWidthBinding = new Binding("ActualWidth");
             ColumnDefinition_menuCol.Width = new GridLength(1, GridUnitType.Star);
 
             sb = FindResource("Storyboard1") as Storyboard;

@@ -14,7 +14,7 @@ namespace Rhino.NortaRex.Views
         /// Set by each constructor, so it points at the latest prepare view. V_WorkoutDetail writes
         /// the chosen workout through it.
         /// </summary>
-        public static V_Prepare Instence;
+        public static V_Prepare Instance;
         public VM_Prepare vm;
         private V_SelectRoom vSelectRoom;
 
@@ -23,7 +23,7 @@ namespace Rhino.NortaRex.Views
             InitializeComponent();
             this.vm = vm;
             this.DataContext = vm;
-            Instence = this;
+            Instance = this;
 
             // The room picker is created once and kept, so BtnSelectRoom_Click reopens the same
             // instance instead of building a new one.

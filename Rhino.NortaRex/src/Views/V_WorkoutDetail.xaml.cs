@@ -51,9 +51,9 @@ namespace Rhino.NortaRex.Views
             btnStart.Focusable = false;
             // The prepare view must already exist, because the workout is handed over through its
             // static instance.
-            V_Prepare.Instence.vm.Workout = currDataModel;
+            V_Prepare.Instance.vm.Workout = currDataModel;
             mainWindow.ClearPopup();
-            // Passes null as the view model. The workout travels through V_Prepare.Instence
+            // Passes null as the view model. The workout travels through V_Prepare.Instance
             // instead.
             mainWindow.NavigateTo(MainWindow.nav.Prepare, null);
         }

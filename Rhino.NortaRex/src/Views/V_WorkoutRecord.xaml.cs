@@ -101,7 +101,7 @@ namespace Rhino.NortaRex.Views
         {
             // The average is integer division, so it is truncated. For example, a sum of 1505 over
             // 10 samples gives 150.
-            var avgHeart = (int)workoutRecordFileReader.WorkoutRecords.Sum(w => w.HeartRate) / Math.Max(workoutRecordFileReader.WorkoutRecords.Count, 1);
+            var avgHeart = workoutRecordFileReader.WorkoutRecords.Sum(w => w.HeartRate) / Math.Max(workoutRecordFileReader.WorkoutRecords.Count, 1);
             var maxHeart = workoutRecordFileReader.WorkoutRecords.Select(w => w.HeartRate).DefaultIfEmpty().Max();
             var avgCadence = workoutRecordFileReader.WorkoutRecords.Sum(w => w.Cadence) / Math.Max(workoutRecordFileReader.WorkoutRecords.Count, 1);
             var maxCadence = workoutRecordFileReader.WorkoutRecords.Select(w => w.Cadence).DefaultIfEmpty().Max();
@@ -113,12 +113,12 @@ namespace Rhino.NortaRex.Views
                 NP = Convert.ToDouble(_workoutRecord.NormalizedPower).ToString("0"),
                 TSS = Convert.ToDouble(_workoutRecord.Tss).ToString("0"),
                 IF = Convert.ToDouble(_workoutRecord.IntensityFactor).ToString("0.0"),
-                KG = Convert.ToDouble(_workoutRecord.WeightKg).ToString("0.0"),
+                KG = _workoutRecord.WeightKg.ToString("0.0"),
                 KJ = Convert.ToDouble(_workoutRecord.Kj).ToString("0"),
                 AvgPower = Convert.ToDouble(_workoutRecord.AveragePower).ToString("0"),
-                FTP = Convert.ToDouble(_workoutRecord.Ftp).ToString("0"),
+                FTP = _workoutRecord.Ftp.ToString("0"),
                 TotalTicks = string.Format("{0:00}:{1:00}:{2:00}", tSpan.Hours, tSpan.Minutes, tSpan.Seconds),
-                MaxPower = Convert.ToDouble(_workoutRecord.MaxPower).ToString("0"),
+                MaxPower = _workoutRecord.MaxPower.ToString("0"),
                 AvgHeart = avgHeart,
                 MaxHeart = maxHeart,
                 AvgCadence = avgCadence.ToString("0"),

@@ -147,7 +147,7 @@ namespace Rhino.NortaRex.Views
                 _globalSettingService.Update("AutoLogin", this.autoLogin.IsChecked.GetValueOrDefault().ToString());
                 if (this.rememberPwd.IsChecked == true)
                 {
-                    var loginInfoValue = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes((this.txtPhone.Text + ",").Insert((this.txtPhone.Text + ",").Length, this.txtPwd.Password)), null, DataProtectionScope.CurrentUser));
+                    var loginInfoValue = Convert.ToBase64String(ProtectedData.Protect(Encoding.UTF8.GetBytes(this.txtPhone.Text + "," + this.txtPwd.Password), null, DataProtectionScope.CurrentUser));
                     _globalSettingService.Update("LoginInfo", loginInfoValue);
 
                 }
@@ -236,8 +236,7 @@ namespace Rhino.NortaRex.Views
             if (attribute == null || attribute.Length != 1) return false;
 
             var debuggableAttribute = attribute[0] as DebuggableAttribute;
-            var isIde = debuggableAttribute.IsJITOptimizerDisabled && debuggableAttribute.IsJITTrackingEnabled;
-            return isIde;
+            return debuggableAttribute.IsJITOptimizerDisabled && debuggableAttribute.IsJITTrackingEnabled;
         }
 
         private async void txtPwd_KeyDown(object sender, KeyEventArgs e)
