@@ -178,7 +178,7 @@ namespace Rhino.NortaRex
         /// Popups stack: with several open, only the top one is removed and the background stays.
         /// With just one open, the background fades out before the popup is cleared.
         /// </summary>
-        public async void ClosePopup()
+        public void ClosePopup()
         {
             int count = gdPopup.Children.Count;
             if (count == 0) return;
@@ -194,13 +194,7 @@ namespace Rhino.NortaRex
             }
             if (count == 1)
             {
-                fadeOut.Begin();
-                fadingOut = true;
-                // The 400 ms wait matches the fade-out storyboard, so the popup stays visible
-                // until the fade ends; changing one needs the other changed too. A popup opened
-                // during the fade has already cleared the old one.
-                await Task.Delay(400);
-                if (fadingOut) { fadingOut = false; gdPopup.Children.Clear(); }
+                ClearPopup();
             }
         }
 
@@ -214,6 +208,9 @@ namespace Rhino.NortaRex
 
             fadeOut.Begin();
             fadingOut = true;
+            // The 400 ms wait matches the fade-out storyboard, so the popup stays visible until
+            // the fade ends; changing one needs the other changed too. A popup opened during the
+            // fade has already cleared the old one.
             await Task.Delay(400);
             if (fadingOut) { fadingOut = false; gdPopup.Children.Clear(); }
         }

@@ -36,7 +36,6 @@ namespace Rhino.NortaRex.Views
         private WorkoutFileReader workoutFileReader;
         private List<CourseDataVerbose> AllCourseDataList = new List<CourseDataVerbose>();
          private int TimeCount;
-        private double Distance = 0;
         private bool hasInit = false;
         private bool webLoaded = false;
         private byte[] ImgData;
@@ -95,7 +94,6 @@ namespace Rhino.NortaRex.Views
            
             Percent = 100;
             hasInit = false;
-            Distance = 0;
             ImgData = null;
             mainInfo = new JObject();
             pvpDataList = new List<PvpData>();
@@ -222,8 +220,7 @@ namespace Rhino.NortaRex.Views
                     // Speed arrives as text such as "36kph". Divided by 3600 it gives km per
                     // one-second tick, so 36 kph adds 0.01 to the card's own distance.
                     data.Speed = System.Convert.ToDouble(c.Speed.ToLower().Replace("kph", ""));
-                    Distance = c.PlanWorkoutRecordList.Select(a => a.Distance).LastOrDefault() + Math.Round(data.Speed / 3600, 4);
-                    data.Distance = Distance;
+                    data.Distance = c.PlanWorkoutRecordList.Select(a => a.Distance).LastOrDefault() + Math.Round(data.Speed / 3600, 4);
 
                     c.PlanWorkoutRecordList.Add(data);
                 };
